@@ -1,0 +1,7 @@
+namespace CyroRio.DevOps.Versioning.Infrastructure.AzureDevOps;
+
+public enum AccessTokenType
+{
+	Bearer,
+	Pat
+}

@@ -1,0 +1,17 @@
+using System.Text.Json.Serialization;
+
+namespace CyroRio.DevOps.Versioning.Cli.Models;
+
+public sealed record LocalVersionCacheEntry(
+    string HeadCommit,
+    string BranchName,
+    string TargetBranch,
+    string LastStableTag,
+    string PackageVersion,
+    string GeneratedAt,
+    CalculationResult Result)
+{
+    [JsonIgnore]
+    public string ShortHeadCommit =>
+        HeadCommit.Length > 12 ? HeadCommit[..12] : HeadCommit;
+};

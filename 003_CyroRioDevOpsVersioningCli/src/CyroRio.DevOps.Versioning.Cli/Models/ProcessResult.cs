@@ -1,0 +1,3 @@
+namespace CyroRio.DevOps.Versioning.Cli.Models;
+
+internal readonly record struct ProcessResult(int ExitCode, string Output, string Error);

@@ -1,0 +1,9 @@
+namespace CyroRio.DevOps.Versioning.Cli.Options;
+
+public enum OutputMode
+{
+    Text,
+    Json,
+    AzurePipelines,
+    Value
+}

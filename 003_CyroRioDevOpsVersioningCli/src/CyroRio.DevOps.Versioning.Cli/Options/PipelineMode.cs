@@ -1,0 +1,8 @@
+namespace CyroRio.DevOps.Versioning.Cli.Options;
+
+public enum PipelineMode
+{
+    Pr,
+    Main,
+    Release
+}

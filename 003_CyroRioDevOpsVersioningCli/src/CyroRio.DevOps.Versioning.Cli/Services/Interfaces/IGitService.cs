@@ -1,0 +1,10 @@
+namespace CyroRio.DevOps.Versioning.Cli.Services.Interfaces;
+
+public interface IGitService
+{
+    VersionContext GetVersionContext();
+
+    bool IsCommitInHeadHistory(string mergeCommitId);
+
+    bool IsAfterLastStableTag(string mergeCommitId);
+}
