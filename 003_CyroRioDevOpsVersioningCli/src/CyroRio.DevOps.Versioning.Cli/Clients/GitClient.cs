@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using CyroRio.DevOps.Versioning.Cli.Models;
+using CyroRio.DevOps.Versioning.Domain;
 
 namespace CyroRio.DevOps.Versioning.Cli.Clients;
 

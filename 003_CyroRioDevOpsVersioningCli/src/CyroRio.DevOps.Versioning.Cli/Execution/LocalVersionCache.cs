@@ -8,7 +8,7 @@ namespace CyroRio.DevOps.Versioning.Cli.Execution;
 public static class LocalVersionCache
 {
     private const int CurrentSchemaVersion = 2;
-    private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web)
+    internal static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web)
     {
         WriteIndented = true,
         Converters = { new JsonStringEnumConverter(JsonNamingPolicy.CamelCase) }

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using CyroRio.DevOps.Versioning.Application.Results;
 
 namespace CyroRio.DevOps.Versioning.Cli.Models;
 
@@ -9,7 +10,7 @@ public sealed record LocalVersionCacheEntry(
     string LastStableTag,
     string PackageVersion,
     string GeneratedAt,
-    CalculationResult Result)
+    BuildMetadata Result)
 {
     [JsonIgnore]
     public string ShortHeadCommit =>

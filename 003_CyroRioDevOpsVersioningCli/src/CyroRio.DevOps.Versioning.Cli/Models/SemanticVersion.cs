@@ -1,3 +1,5 @@
+using CyroRio.DevOps.Versioning.Domain;
+
 namespace CyroRio.DevOps.Versioning.Cli.Models;
 
 public readonly record struct SemanticVersion(int Major, int Minor, int Patch)

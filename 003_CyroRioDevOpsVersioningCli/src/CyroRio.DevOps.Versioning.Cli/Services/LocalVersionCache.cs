@@ -1,8 +1,10 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using CyroRio.DevOps.Versioning.Application.Results;
 using CyroRio.DevOps.Versioning.Cli.Models;
 using CyroRio.DevOps.Versioning.Cli.Options;
 using CyroRio.DevOps.Versioning.Cli.Services.Interfaces;
+using CyroRio.DevOps.Versioning.Domain.Versions;
 
 namespace CyroRio.DevOps.Versioning.Cli.Services;
 
@@ -18,7 +20,7 @@ public static class LocalVersionCache
         string cacheFile,
         VersionContext context,
         CliOptions options,
-        out CalculationResult? result)
+        out BuildMetadata? result)
     {
         result = null;
         if (!File.Exists(cacheFile))
@@ -53,7 +55,7 @@ public static class LocalVersionCache
         string cacheFile,
         VersionContext context,
         CliOptions options,
-        CalculationResult result)
+        BuildMetadata result)
     {
         string? directory = Path.GetDirectoryName(Path.GetFullPath(cacheFile));
         if (!string.IsNullOrEmpty(directory))

@@ -1,3 +1,4 @@
+using CyroRio.DevOps.Versioning.Application.Results;
 using CyroRio.DevOps.Versioning.Cli.Models;
 using System.Security;
 
@@ -8,7 +9,7 @@ namespace CyroRio.DevOps.Versioning.Cli.Services;
 /// </summary>
 public static class MsBuildPropsWriter
 {
-    public static void Write(string path, CalculationResult result)
+    public static void Write(string path, BuildMetadata result)
     {
         string? directory = Path.GetDirectoryName(Path.GetFullPath(path));
         if (!string.IsNullOrEmpty(directory))

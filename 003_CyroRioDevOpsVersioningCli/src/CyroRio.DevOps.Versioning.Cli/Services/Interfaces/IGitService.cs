@@ -1,3 +1,5 @@
+using CyroRio.DevOps.Versioning.Domain.Versions;
+
 namespace CyroRio.DevOps.Versioning.Cli.Services.Interfaces;
 
 public interface IGitService

@@ -6,6 +6,7 @@ using CyroRio.DevOps.Versioning.Application.Results;
 using CyroRio.DevOps.Versioning.Application.Services;
 using CyroRio.DevOps.Versioning.Cli.Options;
 using CyroRio.DevOps.Versioning.Cli.Presentation;
+using CyroRio.DevOps.Versioning.Cli.Services;
 using CyroRio.DevOps.Versioning.Domain.ArtifactDecisions;
 using CyroRio.DevOps.Versioning.Domain.Dependencies;
 using CyroRio.DevOps.Versioning.Domain.PullRequests;

@@ -1,4 +1,5 @@
 using CyroRio.DevOps.Versioning.Cli.Models;
+using CyroRio.DevOps.Versioning.Domain;
 
 namespace CyroRio.DevOps.Versioning.Cli.Services;
 

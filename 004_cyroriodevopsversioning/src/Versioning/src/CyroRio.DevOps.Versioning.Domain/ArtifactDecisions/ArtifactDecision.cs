@@ -60,7 +60,7 @@ public sealed class ArtifactDecisionPolicy
             triggeringPullRequestId);
     }
 
-    public ArtifactDecision FromDefault(ArtifactDefault artifactDefault, string source, int? triggeringPullRequestId) =>
+    public ArtifactDecision FromDefault(ArtifactDefault artifactDefault, string source, int? triggeringPullRequestId = null) =>
         artifactDefault switch
         {
             ArtifactDefault.None => Create(

@@ -45,7 +45,7 @@ public sealed class DependencyChannelPolicy
             triggeringPullRequestId);
     }
 
-    public DependencyChannelDecision Stable(string source, int? triggeringPullRequestId) =>
+    public DependencyChannelDecision Stable(string source, int? triggeringPullRequestId = null) =>
         new(
             false,
             "stable",
