@@ -57,12 +57,7 @@ app.MapGet(Repository + "/pullRequests/{id:int}/labels", (int id) =>
 app.MapPost(Repository + "/pullRequests/{id:int}/labels", async (int id, HttpRequest request) =>
 {
     // The CLI sends the body chunked, so it is read as a stream.
-    var label = await JsonSerializer.DeserializeAsync<LabelData>(request.Body, json);
-    if (string.IsNullOrWhiteSpace(label?.Name))
-    {
-        return Results.BadRequest(new { message = "The label name is required." });
-    }
-
+    var label = (await JsonSerializer.DeserializeAsync<LabelData>(request.Body, json))!;
     lock (gate)
     {
         if (Find(id) is not { } pullRequest)
