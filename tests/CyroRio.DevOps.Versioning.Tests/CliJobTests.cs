@@ -27,18 +27,19 @@ public sealed class CliJobTests : IDisposable
             StandIn.PullRequest(1, "completed", "fix/old", oldMerge, "", "semver:major"),
             StandIn.PullRequest(2, "completed", "feat/search", searchMerge, "", "semver:minor", "artifact:docker", "dependency:ci"),
             StandIn.PullRequest(3, "completed", "fix/typo", typoMerge, "", "semver:patch"),
-            StandIn.PullRequest(7, "active", "fix/crash", null),
+            StandIn.PullRequest(7, "active", "fix/crash", null, "", "artifact:nuget"),
             StandIn.PullRequest(8, "active", "topic/rewrite", null, "Rewrites the API. semver:major")));
     }
 
     [Fact]
     public void PrRunTakesTheHigherBumpOfUnreleasedAndCurrentPullRequestsAndLabelsTheCurrentOne()
     {
-        var patch = Run("pipelines", "--mode", "pr", "--pull-request-id", "7", "--build-id", "15");
+        var patch = Run("pipelines", "--mode", "pr", "--pull-request-id", "7", "--build-id", "15", "--include-artifact-decisions");
         Assert.Equal(0, patch.ExitCode);
         Assert.Contains("PackageVersion: 1.3.0-pr.7.15", Lines(patch.Output));
         Assert.Contains("VersionBump: minor", Lines(patch.Output));
-        Assert.Equal(["semver:patch"], standIn.Labels(7));
+        Assert.Contains("ArtifactDecision.Decision: publish-nuget", Lines(patch.Output));
+        Assert.Equal(["artifact:nuget", "semver:patch"], standIn.Labels(7));
 
         var major = Run("pipelines", "--mode", "pr", "--pull-request-id", "8", "--build-id", "16", "-o", "value");
         Assert.Equal("2.0.0-pr.8.16", major.Output.Trim());

@@ -44,8 +44,7 @@ public sealed class ArtifactDecisionService
         CancellationToken cancellationToken)
     {
         var labels = await query.GetLabelsAsync(pullRequestId, cancellationToken);
-        policy.FromLabels(pullRequestId, labels, ArtifactDefault.Exclude);
-        return policy.FromDefault(ArtifactDefault.Exclude, "default", pullRequestId);
+        return policy.FromLabels(pullRequestId, labels, ArtifactDefault.Exclude);
     }
 
     private async Task<global::CyroRio.DevOps.Versioning.Domain.ArtifactDecisions.ArtifactDecision> DecideForMainAsync(

@@ -4,7 +4,8 @@ public enum VersioningMode
 {
     Pr,
     Main,
-    Release
+    Release,
+    Local
 }
 
 public enum AccessTokenType
