@@ -38,7 +38,7 @@ public sealed class ArtifactDecisionService
         };
     }
 
-    private async Task<global::CyroRio.DevOps.Versioning.Domain.ArtifactDecisions.ArtifactDecision> DecideForPullRequestAsync(
+    private async Task<ArtifactDecision> DecideForPullRequestAsync(
         int pullRequestId,
         PullRequestQuerySession query,
         CancellationToken cancellationToken)
@@ -47,7 +47,7 @@ public sealed class ArtifactDecisionService
         return policy.FromLabels(pullRequestId, labels, ArtifactDefault.Exclude);
     }
 
-    private async Task<global::CyroRio.DevOps.Versioning.Domain.ArtifactDecisions.ArtifactDecision> DecideForMainAsync(
+    private async Task<ArtifactDecision> DecideForMainAsync(
         MainRun run,
         ArtifactDecisionOptions options,
         PullRequestQuerySession query,
@@ -73,7 +73,7 @@ public sealed class ArtifactDecisionService
         return policy.FromLabels(triggeringPullRequest.Id, labels, options.Default);
     }
 
-    private global::CyroRio.DevOps.Versioning.Domain.ArtifactDecisions.ArtifactDecision NoTriggeringPullRequest(
+    private ArtifactDecision NoTriggeringPullRequest(
         string reason,
         bool required)
     {
@@ -85,7 +85,7 @@ public sealed class ArtifactDecisionService
         logger.LogWarning(
             "{Reason} Artifact publishing is disabled.",
             reason);
-        return new global::CyroRio.DevOps.Versioning.Domain.ArtifactDecisions.ArtifactDecision(
+        return new ArtifactDecision(
             false,
             false,
             false,
