@@ -30,21 +30,20 @@ public sealed class VersioningUseCase
         var metadata = await versionCalculationService.CalculateAsync(command.Run, query, cancellationToken);
         if (command.ArtifactDecisions.Include)
         {
-            var extended = metadata with { };
-            extended.ArtifactDecision = await artifactDecisionService.DecideAsync(
-                command.Run,
-                command.ArtifactDecisions,
-                query,
-                cancellationToken);
-            metadata = extended;
+            metadata = metadata with
+            {
+                ArtifactDecision = await artifactDecisionService.DecideAsync(
+                    command.Run,
+                    command.ArtifactDecisions,
+                    query,
+                    cancellationToken)
+            };
         }
 
         var dependencyDecision = await dependencyChannelDecisionService.DecideAsync(command.Run, query, cancellationToken);
         if (dependencyDecision is not null)
         {
-            var extended = metadata with { };
-            extended.DependencyChannelDecision = dependencyDecision;
-            metadata = extended;
+            metadata = metadata with { DependencyChannelDecision = dependencyDecision };
         }
 
         return metadata;

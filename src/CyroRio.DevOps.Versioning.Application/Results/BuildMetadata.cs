@@ -28,7 +28,7 @@ public sealed record BuildMetadata
     public required IReadOnlyList<PullRequestDecision> IncludedPullRequests { get; init; }
     public PullRequestDecision? CurrentPullRequest { get; init; }
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
-    public ArtifactDecision? ArtifactDecision { get; set; }
+    public ArtifactDecision? ArtifactDecision { get; init; }
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
-    public DependencyChannelDecision? DependencyChannelDecision { get; set; }
+    public DependencyChannelDecision? DependencyChannelDecision { get; init; }
 }
