@@ -36,7 +36,7 @@ public sealed class GitVersionRepository : IGitVersionRepository
 
         var tags = tagsOutput.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         var tag = tags.FirstOrDefault();
-        var base_ = tag is null
+        var baseVersion = tag is null
             ? SemanticVersion.Parse("0.0.0")
             : SemanticVersion.Parse(StripTagPrefix(tag, _settings.TagPrefix));
         
@@ -45,7 +45,7 @@ public sealed class GitVersionRepository : IGitVersionRepository
         _context = new VersionContext(
             tag,
             tagCommit,
-            base_,
+            baseVersion,
             _git.Run("rev-parse", "HEAD").Trim(),
             _git.Run("rev-parse", "--abbrev-ref", "HEAD").Trim());
 
@@ -57,8 +57,7 @@ public sealed class GitVersionRepository : IGitVersionRepository
 
     public bool IsAfterLastStableTag(string commitId)
     {
-        var currentContext = GetVersionContext();
-        var tagCommit = currentContext.LastStableTagCommit;
+        var tagCommit = GetVersionContext().LastStableTagCommit;
 
         return tagCommit is null ||
             (!string.Equals(tagCommit, commitId, StringComparison.OrdinalIgnoreCase) &&
