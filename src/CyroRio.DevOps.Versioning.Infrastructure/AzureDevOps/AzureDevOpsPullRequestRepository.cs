@@ -79,7 +79,6 @@ public sealed class AzureDevOpsPullRequestRepository
 		return response.Value?
 			.Select(label => label.Name)
 			.Where(name => !string.IsNullOrWhiteSpace(name))
-			.Cast<string>()
 			.ToArray() ?? [];
 	}
 
