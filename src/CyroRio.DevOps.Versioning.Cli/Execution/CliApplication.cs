@@ -28,8 +28,7 @@ public static class CliApplication
             return 0;
         }
 
-        ServiceProvider services = CreateServices(invocation, git);
-        await using ServiceProvider disposableServices = services;
+        await using ServiceProvider services = CreateServices(invocation, git);
 
         var result = await services
             .GetRequiredService<VersioningUseCase>()
